@@ -1,0 +1,9 @@
+namespace MelveVo.Plugin.Shipping.DHL
+    {
+    public enum PackingType : int
+        {
+        PackByDimensions,
+        PackByOneItemPerPackage,
+        PackByVolume
+       }
+    }
