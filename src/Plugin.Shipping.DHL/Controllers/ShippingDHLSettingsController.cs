@@ -35,6 +35,23 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
         private readonly TestDataPlugin _testDataPlugin;
         private readonly ZENDATRALogger _zendaTraLogger;
 
+        #region Ctor
+        public ShippingDHLSettingsController(IAddressService addressService, ISettingService settingService,
+            IShippingService shippingService, IPermissionService permissionService, ILocalizationService localizationService,
+            ShippingSettings shippingSettings, DHLSettings dhlSettings, TestDataPlugin testDataPlugin, ZENDATRALogger zendaTraLogger)
+        {
+            _addressService = addressService;
+            _settingService = settingService;
+            _shippingService = shippingService;
+            _permissionService = permissionService;
+            _localizationService = localizationService;
+            _shippingSettings = shippingSettings;
+            _DHLSettings = dhlSettings;
+            _testDataPlugin = testDataPlugin;
+            _zendaTraLogger = zendaTraLogger;
+        }
+        #endregion
+
         #region services
         private string getCarrierServicesName(string service)
         {

@@ -1,5 +1,6 @@
 using MelveVo.Plugin.Shipping.DHL.Logger;
 using Nop.Core;
+using Nop.Core.Infrastructure;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Shipping;
 using Nop.Services.Directory;
@@ -60,8 +61,21 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
             this._shippingService = shippingService;
             this._measureService = measurementService;
             this._measureSettings = measurementSettings;
-            this._debugEnabled = dhlSettings.DebugEnabled;
+            this._debugEnabled = dhlSettings.showDebugInfo;
             this._zendatraLogger = zendatraLogger;
+        }
+
+        /// <summary>
+        /// Ctor; the other services come from the engine
+        /// </summary>
+        /// <param name="logger">Logger</param>
+        /// <param name="localizationService">Localization service</param>
+        /// <param name="dhlSettings">DHL settings</param>
+        public DHLWebServiceClient(ILogger logger, ILocalizationService localizationService, DHLSettings dhlSettings)
+            : this(logger, localizationService, dhlSettings, EngineContext.Current.Resolve<IShippingService>(),
+                EngineContext.Current.Resolve<IMeasureService>(), EngineContext.Current.Resolve<MeasureSettings>(),
+                EngineContext.Current.Resolve<ZENDATRALogger>())
+        {
         }
         #endregion
 
@@ -606,7 +620,7 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
                 foreach (var service in DHLServices.Services)
                 {
                     var serviceId = DHLServices.GetServiceId(service);
-                    if (!string.IsNullOrEmpty(serviceId) && carrierServicesOffered.Contains("[" + serviceId + "]"))
+                    if (!string.IsNullOrEmpty(serviceId) && carrierServicesOffered.Contains(", " + serviceId + ","))
                         carrierServicesList.Add(service.ToLower());
                 }
             }

@@ -28,12 +28,32 @@ namespace MelveVo.Plugin.Shipping.DHL
 
         #endregion
 
+        #region Ctor
+
+        /// <summary>
+        /// Ctor
+        /// </summary>
+        public DHLComputationMethod(Nop.Services.Logging.ILogger logger, ISettingService settingService,
+            ICountryService countryService, ILocalizationService localizationService,
+            Nop.Core.Domain.Shipping.ShippingSettings nopShippingSettings, IWebHelper webHelper, DHLSettings dhlSettings)
+        {
+            this._logger = logger;
+            this._settingService = settingService;
+            this._countryService = countryService;
+            this._localizationService = localizationService;
+            this._nopShippingSettings = nopShippingSettings;
+            this._webHelper = webHelper;
+            this.dhlSettings = dhlSettings;
+        }
+
+        #endregion
+
         #region Methods
 
         ///<inheritdoc />
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/DHLShipping/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/ShippingDHLSettings/Configure";
 
         }
 

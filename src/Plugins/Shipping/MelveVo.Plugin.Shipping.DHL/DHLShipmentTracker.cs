@@ -17,6 +17,19 @@ namespace MelveVo.Plugin.Shipping.DHL
         private readonly ILocalizationService _localizationService;
         private readonly DHLSettings dhlSettings;
 
+        /// <summary>
+        /// Ctor
+        /// </summary>
+        /// <param name="logger">Logger</param>
+        /// <param name="localizationService">Localization service</param>
+        /// <param name="dhlSettings">DHL settings</param>
+        public DHLShipmentTracker(ILogger logger, ILocalizationService localizationService, DHLSettings dhlSettings)
+        {
+            this._logger = logger;
+            this._localizationService = localizationService;
+            this.dhlSettings = dhlSettings;
+        }
+
         public virtual bool IsMatch(string trackingNumber)
         {
             if (string.IsNullOrWhiteSpace(trackingNumber))

@@ -10,6 +10,13 @@ namespace MelveVo.Plugin.Shipping.DHL.Models
 {
     public class ConfigureModel : BaseNopModel
     {
+        public ConfigureModel()
+        {
+            AvalableGatewayUrls = new List<SelectListItem>();
+            AvailableCarrierServices = new List<string>();
+            CarrierServicesOffered = new List<string>();
+        }
+
         public int ActiveStoreScopeConfiguration { get; set; }
 
         [NopResourceDisplayName("Admin.MelveVo.Plugin.Shipping.DHL.Enabled")]
