@@ -46,22 +46,22 @@ services.AddSingleton<IAddressService>(new AddressService(new[]
 {
     new Address { Id = 1, CountryId = 1, Country = countries[0], City = "Bonn", ZipPostalCode = "53113" }
 }));
-services.AddSingleton<IMeasureService>(new MeasureService(
-    new[]
-    {
-        new MeasureWeight { Id = 1, SystemKeyword = "kg", Ratio = 1m },
-        new MeasureWeight { Id = 2, SystemKeyword = "lb", Ratio = 2.20462m },
-        new MeasureWeight { Id = 3, SystemKeyword = "grams", Ratio = 1000m }
-    },
-    new[]
-    {
-        new MeasureDimension { Id = 1, SystemKeyword = "cm", Ratio = 1m },
-        new MeasureDimension { Id = 2, SystemKeyword = "inches", Ratio = 0.393701m },
-        new MeasureDimension { Id = 3, SystemKeyword = "mm", Ratio = 10m }
-    }));
+var weights = new[]
+{
+    new MeasureWeight { Id = 1, SystemKeyword = "kg", Ratio = 1m },
+    new MeasureWeight { Id = 2, SystemKeyword = "lb", Ratio = 2.20462m },
+    new MeasureWeight { Id = 3, SystemKeyword = "grams", Ratio = 1000m }
+};
+var dimensions = new[]
+{
+    new MeasureDimension { Id = 1, SystemKeyword = "cm", Ratio = 1m },
+    new MeasureDimension { Id = 2, SystemKeyword = "inches", Ratio = 0.393701m },
+    new MeasureDimension { Id = 3, SystemKeyword = "millimeters", Ratio = 10m }
+};
 services.AddScoped(sp => sp.GetRequiredService<ISettingService>().LoadSetting<DHLSettings>());
 services.AddScoped(sp => sp.GetRequiredService<ISettingService>().LoadSetting<ShippingSettings>());
 services.AddScoped(sp => sp.GetRequiredService<ISettingService>().LoadSetting<MeasureSettings>());
+services.AddScoped<IMeasureService>(sp => new MeasureService(weights, dimensions, sp.GetRequiredService<MeasureSettings>()));
 services.AddScoped<IShippingService, ShippingService>();
 services.AddScoped<IShippingRateComputationMethod>(sp =>
 {

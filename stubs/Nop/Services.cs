@@ -135,17 +135,19 @@ namespace Nop.Services.Directory
     }
 
     /// <summary>
-    /// Measures with their ratios to the primary ones
+    /// Measures with ratios to one base; a ratio to the primary one is the target's ratio over the primary's
     /// </summary>
     public class MeasureService : IMeasureService
     {
         private readonly List<MeasureWeight> _weights;
         private readonly List<MeasureDimension> _dimensions;
+        private readonly MeasureSettings _measureSettings;
 
-        public MeasureService(IEnumerable<MeasureWeight> weights, IEnumerable<MeasureDimension> dimensions)
+        public MeasureService(IEnumerable<MeasureWeight> weights, IEnumerable<MeasureDimension> dimensions, MeasureSettings measureSettings)
         {
             _weights = weights.ToList();
             _dimensions = dimensions.ToList();
+            _measureSettings = measureSettings;
         }
 
         public MeasureWeight GetMeasureWeightById(int measureWeightId)
@@ -170,12 +172,12 @@ namespace Nop.Services.Directory
 
         public decimal ConvertFromPrimaryMeasureWeight(decimal value, MeasureWeight targetMeasureWeight)
         {
-            return value * targetMeasureWeight.Ratio;
+            return value * targetMeasureWeight.Ratio / GetMeasureWeightById(_measureSettings.BaseWeightId).Ratio;
         }
 
         public decimal ConvertFromPrimaryMeasureDimension(decimal value, MeasureDimension targetMeasureDimension)
         {
-            return value * targetMeasureDimension.Ratio;
+            return value * targetMeasureDimension.Ratio / GetMeasureDimensionById(_measureSettings.BaseDimensionId).Ratio;
         }
     }
 }
