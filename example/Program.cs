@@ -28,9 +28,9 @@ var builder = WebApplication.CreateBuilder(args);
 var descriptor = JsonSerializer.Deserialize<PluginDescriptor>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "plugin.json")));
 var countries = new[]
 {
-    new Country { Id = 1, Name = "Germany", TwoLetterIsoCode = "DE" },
-    new Country { Id = 2, Name = "United States", TwoLetterIsoCode = "US" },
-    new Country { Id = 3, Name = "United Kingdom", TwoLetterIsoCode = "GB" }
+    new Country { Id = 1, TwoLetterIsoCode = "DE" },
+    new Country { Id = 2, TwoLetterIsoCode = "US" },
+    new Country { Id = 3, TwoLetterIsoCode = "GB" }
 };
 
 var services = builder.Services;
@@ -40,7 +40,7 @@ services.AddSingleton<ILocalizationService, LocalizationService>();
 services.AddSingleton<ILogger, ConsoleLogger>();
 services.AddSingleton<IPermissionService, PermissionService>();
 services.AddSingleton<IWebHelper, WebHelper>();
-services.AddSingleton<IStoreService>(new StoreService(new[] { new Store { Id = 1, Name = "Example store", Url = "http://localhost/" } }));
+services.AddSingleton<IStoreService>(new StoreService(new[] { new Store { Url = "http://localhost/" } }));
 services.AddSingleton<ICountryService>(new CountryService(countries));
 services.AddSingleton<IAddressService>(new AddressService(new[]
 {

@@ -20,7 +20,6 @@ namespace Nop.Core.Domain.Directory
     public class Country
     {
         public int Id { get; set; }
-        public string Name { get; set; }
         public string TwoLetterIsoCode { get; set; }
     }
 
@@ -78,8 +77,6 @@ namespace Nop.Core.Domain.Stores
 {
     public class Store
     {
-        public int Id { get; set; }
-        public string Name { get; set; }
         public string Url { get; set; }
     }
 }

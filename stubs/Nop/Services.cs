@@ -265,10 +265,8 @@ namespace Nop.Services.Shipping
 
     public interface IShippingRateComputationMethod : IPlugin
     {
-        ShippingRateComputationMethodType ShippingRateComputationMethodType { get; }
         IShipmentTracker ShipmentTracker { get; }
         GetShippingOptionResponse GetShippingOptions(GetShippingOptionRequest getShippingOptionRequest);
-        decimal? GetFixedRate(GetShippingOptionRequest getShippingOptionRequest);
     }
 
     public class GetShippingOptionRequest
