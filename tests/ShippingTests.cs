@@ -1,4 +1,10 @@
+using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Nop.Core.Domain.Directory;
 using Xunit;
 
@@ -31,6 +37,31 @@ namespace MelveVo.Plugin.Shipping.DHL.Tests
 
             options = _example.Rates("{\"countryCode\":\"DE\"," + Cart + "}").GetProperty("shippingOptions");
             Assert.Equal("DHL DOMESTIC EXPRESS", Assert.Single(options.EnumerateArray()).GetProperty("name").GetString());
+        }
+
+        [Fact]
+        public async Task Rates_AddressReachesTheGatewayAsUtf8()
+        {
+            byte[] received = null;
+            var gateway = WebApplication.CreateBuilder(new[] { "--urls", "http://127.0.0.1:0" }).Build();
+            gateway.MapPost("/", async (HttpRequest request) =>
+            {
+                var body = new MemoryStream();
+                await request.Body.CopyToAsync(body);
+                received = body.ToArray();
+                return Results.Content("<Empty/>", "text/xml");
+            });
+            await gateway.StartAsync();
+            try
+            {
+                _example.Configure("GatewayUrl=" + gateway.Urls.First() + "/");
+                _example.Rates("{\"countryCode\":\"US\",\"city\":\"Zürich\"," + Cart + "}");
+            }
+            finally
+            {
+                await gateway.StopAsync();
+            }
+            Assert.Contains("<City>Zürich</City>", Encoding.UTF8.GetString(received));
         }
 
         [Theory]

@@ -142,7 +142,7 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
                 httpWebrequest.Method = "POST";
                 using (Stream stm = httpWebrequest.GetRequestStream())
                 {
-                    var bytes = Encoding.ASCII.GetBytes(body);
+                    var bytes = Encoding.UTF8.GetBytes(body);
                     stm.Write(bytes, 0, bytes.Length);
                     stm.Close();
                 }
