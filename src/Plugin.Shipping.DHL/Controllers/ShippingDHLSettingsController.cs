@@ -33,12 +33,12 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
         private readonly ShippingSettings _shippingSettings;
         private readonly DHLSettings _DHLSettings;
         private readonly TestDataPlugin _testDataPlugin;
-        private readonly ZENDATRALogger _zendaTraLogger;
+        private readonly ZENDATRALogger _zendatraLogger;
 
         #region Ctor
         public ShippingDHLSettingsController(IAddressService addressService, ISettingService settingService,
             IShippingService shippingService, IPermissionService permissionService, ILocalizationService localizationService,
-            ShippingSettings shippingSettings, DHLSettings dhlSettings, TestDataPlugin testDataPlugin, ZENDATRALogger zendaTraLogger)
+            ShippingSettings shippingSettings, DHLSettings dhlSettings, TestDataPlugin testDataPlugin, ZENDATRALogger zendatraLogger)
         {
             _addressService = addressService;
             _settingService = settingService;
@@ -48,14 +48,14 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
             _shippingSettings = shippingSettings;
             _DHLSettings = dhlSettings;
             _testDataPlugin = testDataPlugin;
-            _zendaTraLogger = zendaTraLogger;
+            _zendatraLogger = zendatraLogger;
         }
         #endregion
 
         #region services
-        private string getCarrierServicesName(string service)
+        private string GetViewPath(string viewName)
         {
-            return "Services/" + service + ".cshtml";
+            return "Services/" + viewName + ".cshtml";
         }
         #endregion
 
@@ -141,21 +141,21 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
             if (_shippingSettings.ShippingOriginAddressId == 0)
             {
                 model.WrongShippingOriginAddress = true;
-                return View(getCarrierServicesName("Configure"), model);
+                return View(GetViewPath("Configure"), model);
             }
             var originAddress = _addressService.GetAddressById(_shippingSettings.ShippingOriginAddressId);
             if (originAddress == null)
             {
                 model.WrongShippingOriginAddress = true;
-                return View(getCarrierServicesName("Configure"), model);
+                return View(GetViewPath("Configure"), model);
             }
             if (string.IsNullOrWhiteSpace(originAddress.ZipPostalCode) && string.IsNullOrWhiteSpace(originAddress.City))
             {
                 model.WrongShippingOriginAddress = true;
-                return View(getCarrierServicesName("Configure"), model);
+                return View(GetViewPath("Configure"), model);
             }
 
-            return View(getCarrierServicesName("Configure"), model);
+            return View(GetViewPath("Configure"), model);
         }
     
         [HttpPost]
@@ -223,7 +223,7 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
             if (!_permissionService.Authorize(StandardPermissionProvider.ManageShippingSettings))
                 return AccessDeniedView();
 
-            _zendaTraLogger.ClearLogFile();
+            _zendatraLogger.ClearLogFile();
             return RedirectToAction("Configure", "ShippingDHLSettings", new { area = AreaNames.Admin });
 
         }
@@ -233,7 +233,7 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
             if (!_permissionService.Authorize(StandardPermissionProvider.ManageShippingSettings))
                 return AccessDeniedView();
 
-            var fileName = _zendaTraLogger.GetLogFilePath();
+            var fileName = _zendatraLogger.GetLogFilePath();
             if (System.IO.File.Exists(fileName))
             {
                 byte[] bytes = System.IO.File.ReadAllBytes(fileName);
