@@ -102,9 +102,8 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
             model.StoreUrl = _testDataPlugin.StoreUrl;
 
             var gatewayUrls = new string[] { "production-gateway-url", "test-gateway-url" };
-            for (int i = 0; i < gatewayUrls.Length; i++)
+            foreach (string gatewayUrl in gatewayUrls)
             {
-                string gatewayUrl = gatewayUrls[i];
                 model.AvalableGatewayUrls.Add(new SelectListItem
                 {
                     Text = gatewayUrl,
@@ -116,18 +115,15 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
             var services = DHLServices.Services;
 
             var selectedServices = _DHLSettings.CarrierServicesOffered;
-            for (int i = 0; i < services.Length; i++)
+            foreach (string service in services)
             {
-                string service = services[i];
                 model.AvailableCarrierServices.Add(service);
             }
 
             if (!string.IsNullOrEmpty(selectedServices))
             {
-                services = DHLServices.Services;
-                for (int i = 0; i < services.Length; i++)
+                foreach (string service in services)
                 {
-                    string service = services[i];
                     string serviceId = DHLServices.GetServiceId(service);
                     if (string.IsNullOrEmpty(serviceId))
                         continue;
@@ -194,9 +190,8 @@ namespace MelveVo.Plugin.Shipping.DHL.Controllers
                  {//Carrier Services Offered
                     if (checkedServices != null)
                     {
-                        for (int i = 0; i < checkedServices.Length; i++)
+                        foreach (string service in checkedServices)
                         {
-                            string service = checkedServices[i];
                             cnt++;
                             string serviceId = DHLServices.GetServiceId(service);
                             if (string.IsNullOrEmpty(serviceId))
