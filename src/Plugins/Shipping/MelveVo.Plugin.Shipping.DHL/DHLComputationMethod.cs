@@ -19,11 +19,11 @@ namespace MelveVo.Plugin.Shipping.DHL
         #region Fields
 
         private readonly Nop.Services.Logging.ILogger _logger;
-        private readonly ISettingService _settingService = null;
-        private readonly ICountryService _countryService = null;
-        private readonly ILocalizationService _localizationService = null;
-        private readonly Nop.Core.Domain.Shipping.ShippingSettings _nopShippingSettings = null;
-        private readonly IWebHelper _webHelper = null;
+        private readonly ISettingService _settingService;
+        private readonly ICountryService _countryService;
+        private readonly ILocalizationService _localizationService;
+        private readonly Nop.Core.Domain.Shipping.ShippingSettings _nopShippingSettings;
+        private readonly IWebHelper _webHelper;
         private readonly DHLSettings dhlSettings;
 
         #endregion
