@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace MelveVo.Plugin.Shipping.DHL.Core
 {
@@ -24,7 +23,6 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
                 {Resources.ResourceStrings.KWfCQwOgES(2746), Resources.ResourceStrings.KWfCQwOgES(2784)}
             };
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetServiceId(string service)
         {
             if (!string.IsNullOrEmpty(service))
@@ -38,8 +36,7 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
 
         public static string[] Services
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return ServiceMapping.Keys.Select(x => x).ToArray(); }
+            get { return ServiceMapping.Keys.ToArray(); }
         }
     }
 }
