@@ -126,25 +126,24 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
                 LogDebugInfoToFile(string.Format("Request body: {0}", loggedBody));
             }
 
-            Uri _uri = CreateURI(_dhlSettings.GatewayUrl,
-                new System.Collections.Specialized.NameValueCollection());
+            Uri uri = CreateURI(_dhlSettings.GatewayUrl,
+                new NameValueCollection());
 
             if (_debugEnabled)
             {
-                LogDebugInfoToFile(string.Format("Request url: {0}", _uri.ToString()));
+                LogDebugInfoToFile(string.Format("Request url: {0}", uri.ToString()));
             }
 
             XDocument result = null;
             try
             {
-                HttpWebRequest httpWebrequest = (HttpWebRequest)WebRequest.Create(_uri);
+                HttpWebRequest httpWebrequest = (HttpWebRequest)WebRequest.Create(uri);
                 httpWebrequest.ContentType = "text/xml; charset=UTF-8";
                 httpWebrequest.Method = "POST";
                 using (Stream stm = httpWebrequest.GetRequestStream())
                 {
                     var bytes = Encoding.UTF8.GetBytes(body);
                     stm.Write(bytes, 0, bytes.Length);
-                    stm.Close();
                 }
                 using (WebResponse response = httpWebrequest.GetResponse())
                     using (Stream s = response.GetResponseStream())
@@ -272,12 +271,12 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
 
         private MeasureDimension GetCurrentMeasureDimension()
         {
-            var currentDemintionsType = _measureService.GetMeasureDimensionById(_measureSettings.BaseDimensionId);
-            if (currentDemintionsType == null)
+            var currentDimensionType = _measureService.GetMeasureDimensionById(_measureSettings.BaseDimensionId);
+            if (currentDimensionType == null)
             {
                 throw new NopException("Unknown demensions type {0}", _measureSettings.BaseDimensionId);
             }
-            return currentDemintionsType;
+            return currentDimensionType;
         }
 
         #endregion
@@ -379,10 +378,10 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
             var response = new GetShippingOptionResponse();
             MeasureWeight weight = GetCurrentWeightType();
 
-            MeasureDimension demintion = GetCurrentMeasureDimension();
+            MeasureDimension dimension = GetCurrentMeasureDimension();
 
             if (_debugEnabled)
-                LogDebugInfoToFile("Primary measure dimension: " + demintion.SystemKeyword + ", primary measure weight: " + weight.SystemKeyword);
+                LogDebugInfoToFile("Primary measure dimension: " + dimension.SystemKeyword + ", primary measure weight: " + weight.SystemKeyword);
 
             //weight unit
             var weightUnit = "";
@@ -417,7 +416,7 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
 
             //dimension unit
             var dimensionKeywords = new[] { "cm", "centimeters", "millimeters", "inches", "in" };
-            if (!dimensionKeywords.Any(keyword => demintion.SystemKeyword.Equals(keyword, StringComparison.InvariantCultureIgnoreCase)))
+            if (!dimensionKeywords.Any(keyword => dimension.SystemKeyword.Equals(keyword, StringComparison.InvariantCultureIgnoreCase)))
             {
                 MeasureDimension systemDimension = null;
                 foreach (var keyword in dimensionKeywords)
@@ -428,23 +427,23 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
                 }
                 if (systemDimension != null)
                 {
-                    demintion = systemDimension;
+                    dimension = systemDimension;
                 }
             }
 
             var dimensionUnit = "";
-            if (demintion.SystemKeyword.Equals("cm", StringComparison.InvariantCultureIgnoreCase)
-                || demintion.SystemKeyword.Equals("centimeters", StringComparison.InvariantCultureIgnoreCase))
+            if (dimension.SystemKeyword.Equals("cm", StringComparison.InvariantCultureIgnoreCase)
+                || dimension.SystemKeyword.Equals("centimeters", StringComparison.InvariantCultureIgnoreCase))
             {
                 dimensionUnit = "CM";
             }
-            else if (demintion.SystemKeyword.Equals("inches", StringComparison.InvariantCultureIgnoreCase)
-                || demintion.SystemKeyword.Equals("in", StringComparison.InvariantCultureIgnoreCase))
+            else if (dimension.SystemKeyword.Equals("inches", StringComparison.InvariantCultureIgnoreCase)
+                || dimension.SystemKeyword.Equals("in", StringComparison.InvariantCultureIgnoreCase))
             {
                 dimensionUnit = "IN";
             }
-            else if (demintion.SystemKeyword.Equals("mm", StringComparison.InvariantCultureIgnoreCase)
-                || demintion.SystemKeyword.Equals("millimeters", StringComparison.InvariantCultureIgnoreCase))
+            else if (dimension.SystemKeyword.Equals("mm", StringComparison.InvariantCultureIgnoreCase)
+                || dimension.SystemKeyword.Equals("millimeters", StringComparison.InvariantCultureIgnoreCase))
             {
                 dimensionUnit = "MM";
             }
@@ -470,11 +469,11 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
 
             if (_debugEnabled)
                 LogDebugInfoToFile(string.Format("Weight type {0}, dimension type {1}, width {2}, length {3}, height {4}, weight {5}",
-                    weight, demintion, width, length, height, totalWeight));
+                    weight, dimension, width, length, height, totalWeight));
 
-            length = _measureService.ConvertFromPrimaryMeasureDimension(length, demintion);
-            height = _measureService.ConvertFromPrimaryMeasureDimension(height, demintion);
-            width = _measureService.ConvertFromPrimaryMeasureDimension(width, demintion);
+            length = _measureService.ConvertFromPrimaryMeasureDimension(length, dimension);
+            height = _measureService.ConvertFromPrimaryMeasureDimension(height, dimension);
+            width = _measureService.ConvertFromPrimaryMeasureDimension(width, dimension);
             totalWeight = _measureService.ConvertFromPrimaryMeasureWeight(totalWeight, weight);
 
             if (_debugEnabled)
@@ -658,7 +657,7 @@ namespace MelveVo.Plugin.Shipping.DHL.Core
                         if (carrierServicesList.Count() == 0)
                             continue;
 
-                        if (!carrierServicesList.Contains((shippingOption.Name).ToLower()))
+                        if (!carrierServicesList.Contains(shippingOption.Name.ToLower()))
                             continue;
                         else if (!shippingOption.Name.ToLower().StartsWith("dhl"))
                             shippingOption.Name = "DHL " + shippingOption.Name;
